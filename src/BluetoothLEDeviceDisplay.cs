@@ -353,6 +353,18 @@ namespace BLEClass
             }
         }
         /// <summary>
+        /// The counterpart of AddValueChangedHandler: detaches the handler from the characteristic
+        /// it was attached to.
+        /// </summary>
+        void RemoveValueChangedHandler()
+        {
+            if (subscribedForNotifications)
+            {
+                registeredCharacteristic.ValueChanged -= Characteristic_ValueChanged;
+                subscribedForNotifications = false;
+            }
+        }
+        /// <summary>
         /// Returns false when there is no write characteristic, on a non-success status, or on the
         /// three HRESULTs caught below. Any other exception reaches the caller.
         /// </summary>
