@@ -10,8 +10,7 @@ namespace Windows.Devices.Bluetooth
 {
     public enum BluetoothCacheMode
     {
-        Cached,
-        Uncached,
+        Uncached = 1,
     }
 
     public sealed class BluetoothLEDevice

@@ -29,7 +29,6 @@ namespace Windows.Devices.Bluetooth.GenericAttributeProfile
     [Flags]
     public enum GattCharacteristicProperties : uint
     {
-        None = 0,
         Write = 8,
         Notify = 16,
         Indicate = 32,
