@@ -128,6 +128,9 @@ namespace BLEClass
             }
 
             GattDeviceServiceList.Clear();
+            writeCharacteristic = null;
+            bluetoothLeDevice?.Dispose();
+            bluetoothLeDevice = null;
 
             return true;
         }
@@ -143,6 +146,8 @@ namespace BLEClass
                 {
                     // BT_Code: BluetoothLEDevice.FromIdAsync must be called from a UI thread because it may prompt for consent.
                     bluetoothDevice = await BluetoothLEDevice.FromIdAsync(Id);
+                    // Kept so that ClearBluetoothLEDeviceAsync can release it.
+                    bluetoothLeDevice = bluetoothDevice;
                 }
                 catch (Exception ex)
                 {

@@ -1,6 +1,7 @@
 // A stand-in for the Windows Runtime Bluetooth LE API (Windows.Devices.Bluetooth) and a BLE
 // peripheral, for machines without them: only the members that BLEClass calls, plus a way for the
-// caller to build a peripheral and put it in range or take it out.
+// caller to build a peripheral, put it in range or take it out, and see whether it is connected.
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -13,7 +14,13 @@ namespace Windows.Devices.Bluetooth
         Uncached = 1,
     }
 
-    public sealed class BluetoothLEDevice
+    public enum BluetoothConnectionStatus
+    {
+        Disconnected = 0,
+        Connected = 1,
+    }
+
+    public sealed class BluetoothLEDevice : IDisposable
     {
         private static readonly ConcurrentDictionary<string, BluetoothLEDevice> inRange = new ConcurrentDictionary<string, BluetoothLEDevice>();
         private readonly IReadOnlyList<GattDeviceService> services;
@@ -32,6 +39,11 @@ namespace Windows.Devices.Bluetooth
         }
 
         public string DeviceId { get; }
+
+        /// <summary>
+        /// Connected once its services are discovered in range, until Dispose closes the connection.
+        /// </summary>
+        public BluetoothConnectionStatus ConnectionStatus { get; private set; }
 
         /// <summary>
         /// What every GATT call on this peripheral answers: Unreachable while it is out of range.
@@ -60,7 +72,16 @@ namespace Windows.Devices.Bluetooth
 
         public Task<GattDeviceServicesResult> GetGattServicesAsync(BluetoothCacheMode cacheMode)
         {
+            if (Status == GattCommunicationStatus.Success)
+            {
+                ConnectionStatus = BluetoothConnectionStatus.Connected;
+            }
             return Task.FromResult(new GattDeviceServicesResult(Status, services));
+        }
+
+        public void Dispose()
+        {
+            ConnectionStatus = BluetoothConnectionStatus.Disconnected;
         }
     }
 }

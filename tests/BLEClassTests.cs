@@ -147,8 +147,10 @@ namespace BLEClass
             Assert.True(await display.CloseConnect());
             notify.Notify(new byte[] { 1 });
             Assert.Empty(received);
+            Assert.Equal(BluetoothConnectionStatus.Disconnected, robot.ConnectionStatus);
 
             Assert.True(await display.Connect());
+            Assert.Equal(BluetoothConnectionStatus.Connected, robot.ConnectionStatus);
             notify.Notify(new byte[] { 2 });
             Assert.Equal(new byte[] { 2 }, Assert.Single(received));
         }
