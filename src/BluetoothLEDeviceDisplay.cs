@@ -417,7 +417,7 @@ namespace BLEClass
             {
                 // Copies all the received bytes; an empty buffer still raises the event with a
                 // zero-length array.
-                var data = buffer.ToArray((uint)0, (int)buffer.Length);
+                var data = buffer.ToArray(0, (int)buffer.Length);
                 if (ReceiveDataEvent != null)
                 {
                     ReceiveDataEvent(this, data);

@@ -12,14 +12,14 @@ namespace BLEClass
             var bytes = uuid.ToByteArray();
             // Bytes 0 and 1 are the low 16 bits of the first group in little-endian order. For
             // 00001234-…, bytes[0]=0x34 and bytes[1]=0x12 give 0x1234.
-            UInt16 shortUuid = (UInt16)(bytes[0] | (UInt16)(bytes[1] << 8));
+            UInt16 shortUuid = (UInt16)(bytes[0] | (bytes[1] << 8));
             return shortUuid;
         }
         public static byte[] ReadBufferToBytes(IBuffer buffer)
         {
             var dataLength = buffer.Length;
             // Create a buffer that matches the size of the incoming data.
-            var data = new byte[(int)dataLength];
+            var data = new byte[dataLength];
             using (var reader = Windows.Storage.Streams.DataReader.FromBuffer(buffer))
             {
                 reader.ReadBytes(data);
