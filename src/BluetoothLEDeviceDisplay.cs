@@ -123,8 +123,7 @@ namespace BLEClass
             // what keeps them alive.
             foreach (var servicePair in GattDeviceServiceList)
             {
-                var service = servicePair.Value;
-                service.Dispose();
+                servicePair.Value.Dispose();
             }
 
             GattDeviceServiceList.Clear();
@@ -161,8 +160,7 @@ namespace BLEClass
                     GattDeviceServicesResult result = await bluetoothDevice.GetGattServicesAsync(BluetoothCacheMode.Uncached);
                     if (result.Status == GattCommunicationStatus.Success)
                     {
-                        var services = result.Services;
-                        foreach (var it in services)
+                        foreach (var it in result.Services)
                         {
                             // Keyed by UUID, so two services with the same UUID make Add throw
                             // ArgumentException.
@@ -407,7 +405,7 @@ namespace BLEClass
         private void Characteristic_ValueChanged(GattCharacteristic sender, GattValueChangedEventArgs args)
         {
             // Subscribers to ReceiveDataEvent run on whatever thread raises ValueChanged.
-            var newValue = FormatValueByPresentation(args.CharacteristicValue, presentationFormat);
+            FormatValueByPresentation(args.CharacteristicValue, presentationFormat);
         }
 
         private string FormatValueByPresentation(IBuffer buffer, GattPresentationFormat format)
